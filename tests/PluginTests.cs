@@ -1,0 +1,130 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using App.Strings;
+using Autodesk.AutoCAD.ApplicationServices;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.EditorInput;
+using Autodesk.AutoCAD.Runtime;
+using Microsoft.Win32;
+using Xunit;
+using XrefOffset;
+using Core = Autodesk.AutoCAD.ApplicationServices.Core;
+
+// The plug-in is loaded once, as AutoCAD loads it, on the example's sample drawings.
+public class PluginTests : IDisposable
+{
+    private static readonly string Folder = AppDomain.CurrentDomain.BaseDirectory;
+    private static readonly Document Host = Core.Application.DocumentManager.Open(Path.Combine(Folder, "drawing.txt"));
+    private static readonly string Loaded = Run(() => ((IExtensionApplication)new StartUp_Class_0()).Initialize(), "");
+
+    public PluginTests()
+    {
+        Core.Application.DocumentManager.MdiActiveDocument = Host;
+        XrefOffsetApplication.TTcounter = 0;
+    }
+
+    public void Dispose()
+    {
+        Registry.CurrentUser.CreateSubKey(StringTable.LookupString7()).DeleteValue(StringTable.LookupString8(), false);
+    }
+
+    // Runs the action with the given standard input and returns what it printed.
+    private static string Run(Action action, string input)
+    {
+        TextWriter output = Console.Out;
+        TextReader keyboard = Console.In;
+        StringWriter printed = new StringWriter();
+        Console.SetOut(printed);
+        Console.SetIn(new StringReader(input));
+        try
+        {
+            action();
+        }
+        finally
+        {
+            Console.SetOut(output);
+            Console.SetIn(keyboard);
+        }
+        return printed.ToString();
+    }
+
+    // Runs OFFSET as the example does, with a pick at the point: the entity it received, if any.
+    private static Entity Offset(string point, Document doc = null)
+    {
+        string printed;
+        return Offset(point, out printed, doc);
+    }
+
+    private static Entity Offset(string point, out string printed, Document doc = null)
+    {
+        doc = doc ?? Host;
+        Entity received = null;
+        printed = Run(() => doc.RunCommand("OFFSET", () =>
+        {
+            PromptEntityResult result = doc.Editor.GetEntity("");
+            if (result.Status == PromptStatus.OK)
+            {
+                received = (Entity)Open(result.ObjectId);
+            }
+        }), point + "\n");
+        return received;
+    }
+
+    private static DBObject Open(ObjectId id)
+    {
+        return id.Database.TransactionManager.StartTransaction().GetObject(id, OpenMode.ForRead);
+    }
+
+    private static string SetLayerOption(string answers)
+    {
+        MethodInfo command = typeof(XrefOffsetApplication).GetMethods()
+            .Single(m => m.GetCustomAttribute<CommandMethodAttribute>()?.GlobalName == "XOFFSETLAYER");
+        return Run(() => Host.RunCommand("XOFFSETLAYER", () => command.Invoke(null, null)), answers);
+    }
+
+    private static object StoredLayerOption()
+    {
+        return Registry.CurrentUser.OpenSubKey(StringTable.LookupString7()).GetValue(StringTable.LookupString8());
+    }
+
+    private static string Points(Line line)
+    {
+        return line.StartPoint + " " + line.EndPoint;
+    }
+
+    private static int CurrentSpaceCount()
+    {
+        return ((BlockTableRecord)Open(Host.Database.CurrentSpaceId)).Cast<ObjectId>().Count();
+    }
+
+    [Fact]
+    public void LoadPrintsTheUnlicensedStateAndHooksDocumentsOpenedLater()
+    {
+        Assert.Contains(StringTable.LookupString15(), Loaded);
+
+        Document later = Core.Application.DocumentManager.Open(Path.Combine(Folder, "drawing.txt"));
+
+        Entity received = Offset("5,0", later);
+        Assert.IsType<Line>(received);
+        Assert.Equal(later.Database.CurrentSpaceId, received.OwnerId);
+    }
+
+    [Fact]
+    public void ValidCadVersionAnswersForTheVersionAutoCadReports()
+    {
+        object version = Core.Application.GetSystemVariable(StringTable.LookupString9());
+        Assert.True(XrefOffsetApplication.ValidCadVersion(25.1));
+        try
+        {
+            Core.Application.SetSystemVariable(StringTable.LookupString9(), "26.0s (LMS Tech)");
+            Assert.False(XrefOffsetApplication.ValidCadVersion(25.1));
+        }
+        finally
+        {
+            Core.Application.SetSystemVariable(StringTable.LookupString9(), version);
+        }
+    }
+}
