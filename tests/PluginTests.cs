@@ -127,4 +127,19 @@ public class PluginTests : IDisposable
             Core.Application.SetSystemVariable(StringTable.LookupString9(), version);
         }
     }
+
+    [Fact]
+    public void XOffsetLayerStoresTheChoiceKeepsItOnEnterAndAsksAgainOnAWrongKeyword()
+    {
+        SetLayerOption(StringTable.LookupString6() + "\n");
+        Assert.Equal(0, StoredLayerOption());
+
+        Dispose();
+        SetLayerOption("\n");
+        Assert.Equal(0, StoredLayerOption());
+
+        string printed = SetLayerOption("-\n" + StringTable.LookupString5().ToLowerInvariant() + "\n");
+        Assert.Equal(2, printed.Split(new[] { StringTable.LookupString4() }, StringSplitOptions.None).Length - 1);
+        Assert.Equal(1, StoredLayerOption());
+    }
 }
