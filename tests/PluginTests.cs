@@ -142,4 +142,54 @@ public class PluginTests : IDisposable
         Assert.Equal(2, printed.Split(new[] { StringTable.LookupString4() }, StringSplitOptions.None).Length - 1);
         Assert.Equal(1, StoredLayerOption());
     }
+
+    [Fact]
+    public void OffsetInABlockClonesTheNestedObjectWhereItWasSeenUntilTheCommandEnds()
+    {
+        SetLayerOption(StringTable.LookupString5() + "\n");
+        int before = CurrentSpaceCount();
+
+        Line clone = (Line)Offset("100,25");
+
+        Assert.Equal("(100,20,0) (100,30,0)", Points(clone));
+        Assert.Equal(Host.Database.CurrentSpaceId, clone.OwnerId);
+        Assert.Equal("Current", clone.Layer);
+        Assert.True(clone.IsErased);
+        Assert.Equal(before, CurrentSpaceCount());
+    }
+
+    [Fact]
+    public void OffsetInABlockWithTheSourceOptionTakesTheLayerAndRefusesText()
+    {
+        SetLayerOption(StringTable.LookupString6() + "\n");
+
+        Assert.Equal("Walls", Offset("5,0").Layer);
+        Polyline3d polyline = Assert.IsType<Polyline3d>(Offset("10,7"));
+        Assert.Equal("Frame", polyline.Layer);
+        Assert.Equal(3, polyline.Cast<ObjectId>().Count());
+        Assert.IsType<BlockReference>(Offset("0,2"));
+        Assert.Null(Offset("50,50"));
+    }
+
+    [Fact]
+    public void OffsetInADimensionClonesThePickedGraphics()
+    {
+        Line clone = (Line)Offset("5,-20");
+
+        Assert.Equal("(0,-20,0) (10,-20,0)", Points(clone));
+        Assert.Equal(Host.Database.CurrentSpaceId, clone.OwnerId);
+    }
+
+    [Fact]
+    public void AnUnlicensedSessionStopsCloningAtTheCap()
+    {
+        for (int i = 0; i < 6; i++)
+        {
+            Assert.IsType<Line>(Offset("5,0"));
+        }
+
+        string printed;
+        Assert.IsType<BlockReference>(Offset("5,0", out printed));
+        Assert.Contains(StringTable.LookupString19(), printed);
+    }
 }
