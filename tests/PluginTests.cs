@@ -181,6 +181,38 @@ public class PluginTests : IDisposable
     }
 
     [Fact]
+    public void OffsetInAnXrefReadsTheXrefAgainAndBringsItsLayerAcross()
+    {
+        SetLayerOption(StringTable.LookupString6() + "\n");
+        LayerTable layers = (LayerTable)Open(Host.Database.LayerTableId);
+        // The databases that the plug-in used, as they stand when the command ends.
+        List<Database> read = new List<Database>();
+        CommandEventHandler collect = (sender, e) => read.AddRange(((Dictionary<string, Database>)typeof(XrefOffsetApplication)
+            .GetField("openDatabases", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Values);
+        Host.CommandEnded += collect;
+
+        Line road = (Line)Offset("5,50");
+        Assert.Equal("(0,50,0) (10,50,0)", Points(road));
+        Assert.Equal("Roads", road.Layer);
+        Assert.True(layers.Has("Roads"));
+        Assert.Equal(new[] { "Surveyor" }, road.XData.Cast<TypedValue>().Select(v => v.Value));
+        Assert.True(road.IsErased);
+        Assert.True(read.Single().IsDisposed);
+
+        Line tree = (Line)Offset("20,52");
+        Assert.Equal("(20,50,0) (20,55,0)", Points(tree));
+        Assert.Equal("Trees", tree.Layer);
+
+        Document xref = Core.Application.DocumentManager.Open(Path.Combine(Folder, "xref.txt"));
+        Core.Application.DocumentManager.MdiActiveDocument = Host;
+        read.Clear();
+        Offset("5,50");
+        Assert.Same(xref.Database, read.Single());
+        Assert.False(xref.Database.IsDisposed);
+        Host.CommandEnded -= collect;
+    }
+
+    [Fact]
     public void AnUnlicensedSessionStopsCloningAtTheCap()
     {
         for (int i = 0; i < 6; i++)
