@@ -19,7 +19,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             LayerTableId = layers.AddTo(this, ObjectId.Null);
             Clayer = layers.Get("0");
-            CurrentSpaceId = new BlockTableRecord { Name = "*Model_Space" }.AddTo(this, ObjectId.Null);
+            CurrentSpaceId = new BlockTableRecord().AddTo(this, ObjectId.Null);
             TransactionManager = new TransactionManager();
         }
 
@@ -83,7 +83,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
                         Clayer = layers.Get(w[1]);
                         continue;
                     case "BLOCK":
-                        owner = blocks[w[1]] = new BlockTableRecord { Name = w[1] };
+                        owner = blocks[w[1]] = new BlockTableRecord();
                         owner.AddTo(this, ObjectId.Null);
                         continue;
                     case "END":
@@ -141,7 +141,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 record.Name = name + "|" + record.Name;
             }
             BlockTableRecord block = (BlockTableRecord)xref.CurrentSpaceId.Object;
-            block.Name = name;
             block.IsFromExternalReference = true;
             return block;
         }

@@ -160,13 +160,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public struct IdPair
     {
-        internal IdPair(ObjectId key, ObjectId value)
+        internal IdPair(ObjectId value)
         {
-            Key = key;
             Value = value;
         }
 
-        public ObjectId Key { get; }
         public ObjectId Value { get; }
     }
 
@@ -181,7 +179,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         internal void Add(ObjectId key, ObjectId value)
         {
-            pairs[key] = new IdPair(key, value);
+            pairs[key] = new IdPair(value);
         }
     }
 
@@ -310,7 +308,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         private readonly List<Entity> entities = new List<Entity>();
 
-        public string Name { get; set; }
         public bool IsFromExternalReference { get; internal set; }
 
         public ObjectId AppendEntity(Entity entity)

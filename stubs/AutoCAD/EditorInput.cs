@@ -12,14 +12,12 @@ namespace Autodesk.AutoCAD.EditorInput
     public enum PromptStatus
     {
         OK,
-        None,
         Error,
         Cancel
     }
 
     public enum SelectionMethod
     {
-        PickPoint,
         NonGraphical
     }
 
@@ -174,7 +172,9 @@ namespace Autodesk.AutoCAD.EditorInput
                 Entity hit = Pick(point, containers);
                 if (hit != null)
                 {
-                    result = new PromptEntityResult(PromptStatus.OK, containers.Count > 0 ? containers.Last() : hit is PolylineVertex3d ? hit.OwnerId : hit.ObjectId, point);
+                    // The outermost container, or the entity itself (a vertex's polyline).
+                    ObjectId picked = containers.Count > 0 ? containers.Last() : hit is PolylineVertex3d ? hit.OwnerId : hit.ObjectId;
+                    result = new PromptEntityResult(PromptStatus.OK, picked, point);
                 }
             }
             PromptForEntityEndingEventArgs e = new PromptForEntityEndingEventArgs(result);
