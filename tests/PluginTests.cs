@@ -3,11 +3,13 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Reflection.Emit;
 using App.Strings;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Runtime;
+using LoadSharedAssemblies;
 using Microsoft.Win32;
 using Xunit;
 using XrefOffset;
@@ -113,6 +115,24 @@ public class PluginTests : IDisposable
     }
 
     [Fact]
+    public void ADllBesideTheGivenAssemblyIsLoadedWhenTheRuntimeCantFindIt()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+        Directory.CreateDirectory(folder);
+        foreach (string name in new[] { "Given", "Beside" })
+        {
+            AssemblyBuilder builder = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName(name), AssemblyBuilderAccess.Save, folder);
+            builder.DefineDynamicModule(name, name + ".dll");
+            builder.Save(name + ".dll");
+        }
+
+        LoadSharedDlls.Patch(AppDomain.CurrentDomain, Assembly.LoadFile(Path.Combine(folder, "Given.dll")));
+
+        Assert.Equal(Path.Combine(folder, "Beside.dll"), Assembly.Load("Beside").Location);
+        Directory.Delete(folder, true);
+    }
+
+    [Fact]
     public void ValidCadVersionAnswersForTheVersionAutoCadReports()
     {
         object version = Core.Application.GetSystemVariable(StringTable.LookupString9());
@@ -137,6 +157,10 @@ public class PluginTests : IDisposable
         Dispose();
         SetLayerOption("\n");
         Assert.Equal(0, StoredLayerOption());
+
+        Dispose();
+        SetLayerOption("");
+        Assert.Null(StoredLayerOption());
 
         string printed = SetLayerOption("-\n" + StringTable.LookupString5().ToLowerInvariant() + "\n");
         Assert.Equal(2, printed.Split(new[] { StringTable.LookupString4() }, StringSplitOptions.None).Length - 1);
