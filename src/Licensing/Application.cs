@@ -566,11 +566,6 @@ namespace XrefOffset
             {
                 Database xrefDb = GetDatabase(source.Database.OriginalFileName);
                 LayerTable layers;
-                Transaction xrefTr = xrefDb.TransactionManager.StartTransaction();
-                using (xrefTr)
-                {
-                    layers = (LayerTable)xrefTr.GetObject(xrefDb.LayerTableId, OpenMode.ForRead);
-                }
                 string layerName = layerSource.Layer;
 
                 // An xref layer in the host is named with a prefix before a separator. Text up to
@@ -581,7 +576,13 @@ namespace XrefOffset
                     layerName = layerName.Substring(layerName.IndexOf(StringTable.LookupString25()) + 1);
                 }
 
-                ObjectId layerId = layers[layerName];
+                ObjectId layerId;
+                Transaction xrefTr = xrefDb.TransactionManager.StartTransaction();
+                using (xrefTr)
+                {
+                    layers = (LayerTable)xrefTr.GetObject(xrefDb.LayerTableId, OpenMode.ForRead);
+                    layerId = layers[layerName];
+                }
                 IdMapping mapping = new IdMapping();
                 ObjectIdCollection ids = new ObjectIdCollection();
                 ids.Add(layerId);

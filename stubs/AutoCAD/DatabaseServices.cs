@@ -195,8 +195,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
     }
 
+    // The objects that a transaction opens are closed when it ends.
     public class Transaction : IDisposable
     {
+        private readonly List<DBObject> opened = new List<DBObject>();
+
         internal Transaction(TransactionManager manager)
         {
             TransactionManager = manager;
@@ -215,6 +218,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
             {
                 throw new InvalidOperationException(id.IsNull ? "eNullObjectId" : "eWasErased");
             }
+            opened.Add(id.Object);
+            id.Object.OpenCount++;
             return id.Object;
         }
 
@@ -228,6 +233,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public void Dispose()
         {
+            opened.ForEach(o => o.OpenCount--);
+            opened.Clear();
         }
     }
 
@@ -238,6 +245,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ObjectId OwnerId { get; private set; }
         public bool IsErased { get; private set; }
         public ResultBuffer XData { get; set; }
+        internal int OpenCount;
 
         public ObjectId ObjectId
         {
@@ -283,12 +291,24 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public ObjectId this[string name]
         {
-            get { return Records.First(r => string.Equals(r.Name, name, StringComparison.OrdinalIgnoreCase)).ObjectId; }
+            get
+            {
+                if (OpenCount == 0)
+                {
+                    throw new InvalidOperationException("eNotOpenForRead");
+                }
+                return Find(name).ObjectId;
+            }
         }
 
         public bool Has(string name)
         {
-            return Records.Any(r => string.Equals(r.Name, name, StringComparison.OrdinalIgnoreCase));
+            return Find(name) != null;
+        }
+
+        private LayerTableRecord Find(string name)
+        {
+            return Records.FirstOrDefault(r => string.Equals(r.Name, name, StringComparison.OrdinalIgnoreCase));
         }
 
         // The record of that name, which is added when the table has none.
@@ -300,7 +320,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 record.AddTo(Database, ObjectId);
                 Records.Add(record);
             }
-            return this[name];
+            return Find(name).ObjectId;
         }
     }
 
