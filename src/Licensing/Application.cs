@@ -136,9 +136,12 @@ namespace XrefOffset
                         foreach (ObjectId id in createdObjectIds)
                         {
                             // The third argument opens the object even if it is already erased, so
-                            // an id erased by undo does not throw here.
+                            // an id erased by undo does not throw here, and it is not erased again.
                             DBObject created = tr.GetObject(id, OpenMode.ForWrite, true);
-                            created.Erase();
+                            if (!created.IsErased)
+                            {
+                                created.Erase();
+                            }
                         }
                         tr.Commit();
                     }
@@ -203,8 +206,10 @@ namespace XrefOffset
                 useCurrentLayer = pKeyRes.StringResult == StringTable.LookupString5();
 
                 // The choice is stored per user as a DWORD of 1 or 0 and is read back at start-up.
-                RegistryKey regKey = Registry.CurrentUser.CreateSubKey(StringTable.LookupString7());
-                regKey.SetValue(StringTable.LookupString8(), useCurrentLayer ? 1 : 0, RegistryValueKind.DWord);
+                using (RegistryKey regKey = Registry.CurrentUser.CreateSubKey(StringTable.LookupString7()))
+                {
+                    regKey.SetValue(StringTable.LookupString8(), useCurrentLayer ? 1 : 0, RegistryValueKind.DWord);
+                }
             }
         }
 
@@ -254,6 +259,7 @@ namespace XrefOffset
                 catch
                 {
                 }
+                regKey.Close();
             }
 
             Editor editor = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor;
