@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -137,13 +138,18 @@ public class PluginTests : IDisposable
     {
         object version = Core.Application.GetSystemVariable(StringTable.LookupString9());
         Assert.True(XrefOffsetApplication.ValidCadVersion(25.1));
+        CultureInfo culture = CultureInfo.CurrentCulture;
         try
         {
+            // A culture whose decimal separator is a comma reads the same version.
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            Assert.True(XrefOffsetApplication.ValidCadVersion(25.1));
             Core.Application.SetSystemVariable(StringTable.LookupString9(), "26.0s (LMS Tech)");
             Assert.False(XrefOffsetApplication.ValidCadVersion(25.1));
         }
         finally
         {
+            CultureInfo.CurrentCulture = culture;
             Core.Application.SetSystemVariable(StringTable.LookupString9(), version);
         }
     }

@@ -224,8 +224,9 @@ namespace XrefOffset
             if (!string.IsNullOrEmpty(version))
             {
                 // Only the first four characters are parsed, such as "25.0" from a longer version
-                // string. A version string shorter than four characters would throw here.
-                if (double.TryParse(version.Substring(0, 4), out number))
+                // string, with a point as the decimal separator whatever the user's culture. A
+                // version string shorter than four characters would throw here.
+                if (double.TryParse(version.Substring(0, 4), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out number))
                 {
                     if (number <= maxversion)
                     {
