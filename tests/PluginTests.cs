@@ -232,6 +232,7 @@ public class PluginTests : IDisposable
         Line tree = (Line)Offset("20,52");
         Assert.Equal("(20,50,0) (20,55,0)", Points(tree));
         Assert.Equal("Trees", tree.Layer);
+        Assert.Equal("Pipes", Offset("40,52").Layer);
 
         Document xref = Core.Application.DocumentManager.Open(Path.Combine(Folder, "xref.txt"));
         Core.Application.DocumentManager.MdiActiveDocument = Host;

@@ -571,7 +571,7 @@ namespace XrefOffset
             }
             else
             {
-                Database xrefDb = GetDatabase(source.Database.OriginalFileName);
+                Database xrefDb = GetDatabase(layerSource.Database.OriginalFileName);
                 LayerTable layers;
                 string layerName = layerSource.Layer;
 
