@@ -21,7 +21,7 @@ public class PluginTests : IDisposable
 {
     private static readonly string Folder = AppDomain.CurrentDomain.BaseDirectory;
     private static readonly Document Host = Core.Application.DocumentManager.Open(Path.Combine(Folder, "drawing.txt"));
-    private static readonly string Loaded = Run(() => ((IExtensionApplication)new StartUp_Class_0()).Initialize(), "");
+    private static readonly string Loaded = Run(() => ((IExtensionApplication)new StartUp()).Initialize(), "");
 
     public PluginTests()
     {

@@ -19,7 +19,7 @@ using App.Strings;
 using Licensing;
 
 [System.Runtime.InteropServices.ComVisible(true)]
-public class StartUp_Class_0 : Autodesk.AutoCAD.Runtime.IExtensionApplication
+public class StartUp : Autodesk.AutoCAD.Runtime.IExtensionApplication
 {
     void Autodesk.AutoCAD.Runtime.IExtensionApplication.Initialize()
     {
