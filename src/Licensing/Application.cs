@@ -377,7 +377,7 @@ namespace XrefOffset
                     DBObject picked = tr.GetObject(pickedId, OpenMode.ForRead);
                     BlockReference blockRef = picked as BlockReference;
 
-                    bool aligneddim = picked is AlignedDimension ||
+                    bool isDimension = picked is AlignedDimension ||
                                       picked is ArcDimension ||
                                       picked is DiametricDimension ||
                                       picked is Dimension ||
@@ -391,7 +391,7 @@ namespace XrefOffset
                     // Non-short-circuit OR: both sides are always evaluated, so the block path and
                     // the dimension path share one branch. A dimension has no BlockTableRecord
                     // loaded here, so blockDef stays null for it.
-                    if (blockRef != null | aligneddim)
+                    if (blockRef != null | isDimension)
                     {
                         BlockTableRecord blockDef = null;
                         if (blockRef != null)
@@ -399,9 +399,9 @@ namespace XrefOffset
                             ObjectId blockDefId = blockRef.BlockTableRecord;
                             blockDef = tr.GetObject(blockDefId, OpenMode.ForRead) as BlockTableRecord;
                         }
-                        // For a dimension, blockDef is still null, and aligneddim alone lets the
+                        // For a dimension, blockDef is still null, and isDimension alone lets the
                         // nested pick go ahead.
-                        if (blockDef != null | aligneddim)
+                        if (blockDef != null | isDimension)
                         {
                             PromptNestedEntityOptions nestedOpts = new PromptNestedEntityOptions(StringTable.LookupString18());
                             // The nested pick reuses the point from the offset command's own pick,
@@ -620,9 +620,9 @@ namespace XrefOffset
 
             // Containers are searched in the order GetNestedEntity returns them. If all of them
             // are on the special layer, the entity itself is returned.
-            for (int xref = 0; xref < containers.Length; xref++)
+            for (int i = 0; i < containers.Length; i++)
             {
-                ObjectId containerId = containers[xref];
+                ObjectId containerId = containers[i];
                 Entity container = (Entity)tr.GetObject(containerId, OpenMode.ForRead);
                 if (container.Layer != StringTable.LookupString26())
                 {
@@ -645,9 +645,9 @@ namespace XrefOffset
                 return source;
             }
 
-            for (int xref = 0; xref < containers.Length; xref++)
+            for (int i = 0; i < containers.Length; i++)
             {
-                ObjectId containerId = containers[xref];
+                ObjectId containerId = containers[i];
                 Entity container = (Entity)tr.GetObject(containerId, OpenMode.ForRead);
 
                 if (container.Layer != StringTable.LookupString26())
