@@ -216,9 +216,7 @@ namespace XrefOffset
         public static bool ValidCadVersion(double maxversion)
         {
             bool valid = false;
-            string version = string.Empty;
-
-            version = Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable(StringTable.LookupString9()) as string;
+            string version = Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable(StringTable.LookupString9()) as string;
 
             double number;
             if (!string.IsNullOrEmpty(version))
@@ -479,8 +477,7 @@ namespace XrefOffset
 
                                     // The mapping pairs the source id with the new host id. Value
                                     // is the clone in the current space.
-                                    IdPair pair = mapping.Lookup(xrefId);
-                                    cloneId = pair.Value;
+                                    cloneId = mapping.Lookup(xrefId).Value;
                                     clone = tr.GetObject(cloneId, OpenMode.ForWrite) as Entity;
                                 }
                                 if (clone == null)
@@ -540,10 +537,8 @@ namespace XrefOffset
             }
             catch (System.Exception ex)
             {
-                FileVersionInfo FVI = FileVersionInfo.GetVersionInfo(System.Reflection.Assembly.GetExecutingAssembly().Location);
-                string CompanyName = FVI.CompanyName;
-                string productName = FVI.ProductName;
-                string VersionBox = FVI.ProductVersion;
+                FileVersionInfo versionInfo = FileVersionInfo.GetVersionInfo(System.Reflection.Assembly.GetExecutingAssembly().Location);
+                string productName = versionInfo.ProductName;
                 ed.WriteMessage(StringTable.LookupString21() + ex.Message + StringTable.LookupString22() + productName + StringTable.LookupString23());
 
                 return ObjectId.Null;
@@ -553,9 +548,8 @@ namespace XrefOffset
 
         private static void CopyLayer(Entity source, Entity clone, ObjectId[] containers, Transaction tr, Transaction secondTransaction)
         {
-            Entity layerSource;
             Editor ed = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor;
-            layerSource = GetLayerEntity(source, containers, tr);
+            Entity layerSource = GetLayerEntity(source, containers, tr);
             // If the layer source is the entity itself, the clone already carries its own layer
             // from cloning, and nothing changes.
             if (layerSource.LayerId == source.LayerId)
@@ -572,7 +566,6 @@ namespace XrefOffset
             else
             {
                 Database xrefDb = GetDatabase(layerSource.Database.OriginalFileName);
-                LayerTable layers;
                 string layerName = layerSource.Layer;
 
                 // An xref layer in the host is named with a prefix before a separator. Text up to
@@ -584,10 +577,9 @@ namespace XrefOffset
                 }
 
                 ObjectId layerId;
-                Transaction xrefTr = xrefDb.TransactionManager.StartTransaction();
-                using (xrefTr)
+                using (Transaction xrefTr = xrefDb.TransactionManager.StartTransaction())
                 {
-                    layers = (LayerTable)xrefTr.GetObject(xrefDb.LayerTableId, OpenMode.ForRead);
+                    LayerTable layers = (LayerTable)xrefTr.GetObject(xrefDb.LayerTableId, OpenMode.ForRead);
                     layerId = layers[layerName];
                 }
                 IdMapping mapping = new IdMapping();
@@ -597,10 +589,7 @@ namespace XrefOffset
                 // host layer of the same name is reused.
                 xrefDb.WblockCloneObjects(ids, clone.Database.LayerTableId, mapping, DuplicateRecordCloning.Ignore, false);
 
-                IdPair pair = mapping.Lookup(layerId);
-                ObjectId clonedLayerId = pair.Value;
-
-                clone.LayerId = clonedLayerId;
+                clone.LayerId = mapping.Lookup(layerId).Value;
             }
         }
 
