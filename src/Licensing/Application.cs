@@ -386,10 +386,9 @@ namespace XrefOffset
                                       picked is RadialDimensionLarge ||
                                       picked is RotatedDimension;
 
-                    // Non-short-circuit OR: both sides are always evaluated, so the block path and
-                    // the dimension path share one branch. A dimension has no BlockTableRecord
-                    // loaded here, so blockDef stays null for it.
-                    if (blockRef != null | isDimension)
+                    // The block path and the dimension path share one branch. A dimension has no
+                    // BlockTableRecord loaded here, so blockDef stays null for it.
+                    if (blockRef != null || isDimension)
                     {
                         BlockTableRecord blockDef = null;
                         if (blockRef != null)
@@ -399,7 +398,7 @@ namespace XrefOffset
                         }
                         // For a dimension, blockDef is still null, and isDimension alone lets the
                         // nested pick go ahead.
-                        if (blockDef != null | isDimension)
+                        if (blockDef != null || isDimension)
                         {
                             PromptNestedEntityOptions nestedOpts = new PromptNestedEntityOptions(StringTable.LookupString18());
                             // The nested pick reuses the point from the offset command's own pick,
