@@ -151,9 +151,9 @@ namespace XrefOffset
                     foreach (Database xrefDb in openDatabases.Values)
                     {
                         bool isOpen = false;
-                        foreach (Document dwg2 in Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager)
+                        foreach (Document dwg in Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager)
                         {
-                            if (dwg2.Database == xrefDb)
+                            if (dwg.Database == xrefDb)
                             {
                                 isOpen = true;
                                 break;
@@ -654,10 +654,8 @@ namespace XrefOffset
             ResultBuffer xdata = obj.XData;
             if (xdata == null) return;
             ResultBuffer kept = new ResultBuffer();
-            ResultBufferEnumerator it = xdata.GetEnumerator();
-            while (it.MoveNext())
+            foreach (TypedValue value in xdata)
             {
-                TypedValue value = it.Current;
                 if (value.TypeCode == (short)DxfCode.ExtendedDataRegAppName)
                 {
                     kept.Add(value);
